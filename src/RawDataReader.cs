@@ -235,8 +235,9 @@ namespace Robo2FileIO {
         // Skips the time stamp field, which is not needed for the channel check.
         ReadLongField(50);
 
-        // gibt es keinen Channel Segment Header
-        if (posNextCHSegmentHeader == INVALID_FILE_POS) {
+        // Only gives up when the wanted channel is absent and no further segment exists; a
+        // matching last segment still counts.
+        if (chIDHdr != chID && posNextCHSegmentHeader == INVALID_FILE_POS) {
           return false;
         }
 

@@ -189,6 +189,18 @@ namespace Robo2FileIO.Tests {
         }
 
         [Fact]
+        public void JumpToDataWithChannelFindsAChannelInTheLastSegment() {
+            RawDataReader reader = Open(WriteStandardFile());
+
+            Assert.True(reader.JumpToData(0, 1));
+            Assert.Equal(new[] { 10, 11, 12, 13 }, reader.ReadRecording(0, 1).Data);
+            Assert.True(reader.JumpToData(1, 0));
+            Assert.Equal(new[] { 7 }, reader.ReadNextDataSegment().Data);
+            Assert.False(reader.JumpToData(1, 1));
+            reader.Close();
+        }
+
+        [Fact]
         public void JumpToDataTSFindsTheSegmentHoldingTheTime() {
             RawDataReader reader = Open(WriteStandardFile());
 
