@@ -70,6 +70,8 @@ namespace Robo2FileIO {
       recordingHdr.Clear();
       // Verzeichnis löschen
       dictionaryWellIdToRecordingIds.Clear();
+      // A file left open by an earlier Open is closed before the field takes the new one.
+      Close();
       // File holen
       file = new BinaryReader(File.OpenRead(fileName));
       // File Header lesen
@@ -115,6 +117,8 @@ namespace Robo2FileIO {
     /// <param name="fileName">voller Pfad und Dateiname</param>
     /// <returns></returns>
     public RawDataFileHdr GetFileHeader(String fileName) {
+      // A file opened by Open is closed first, since the field below takes its place.
+      Close();
       // File holen
       using (file = new BinaryReader(File.OpenRead(fileName))) {
         // File Header lesen
@@ -143,12 +147,17 @@ namespace Robo2FileIO {
     /// <returns></returns>
     public Guid FileGUID(String fileName) {
       if (File.Exists(fileName)) {
-        // The file field is replaced and disposed here, so any file opened by Open is no longer
+        // The file field is lent to the header read and handed back, so a file opened by Open stays
         // usable afterwards.
-        using (file = new BinaryReader(File.OpenRead(fileName))) {
-          // File Header lesen
-          RawDataFileHdr theHdr = ReadFileHdr();
-          return theHdr.Guid;
+        BinaryReader openFile = file;
+        try {
+          using (file = new BinaryReader(File.OpenRead(fileName))) {
+            // File Header lesen
+            RawDataFileHdr theHdr = ReadFileHdr();
+            return theHdr.Guid;
+          }
+        } finally {
+          file = openFile;
         }
       } else {
         // Returned when the file does not exist, so callers cannot tell a missing file from a file

@@ -144,6 +144,16 @@ namespace Robo2FileIO.Tests {
             Assert.Equal("two recordings", hdr.Comment);
             Assert.Equal(FileGuid, reader.FileGUID(path));
             Assert.Equal(Guid.Empty, reader.FileGUID(Path.Combine(dir, "missing.r2d")));
+
+            RawDataReader open = Open(path);
+            Assert.Equal(FileGuid, open.FileGUID(path));
+            Assert.Equal(new[] { 10, 11, 12, 13 }, open.ReadRecording(0, 1).Data);
+            open.Close();
+
+            // Reading the header on an open reader ends its session and lets a writer reopen the file.
+            open = Open(path);
+            Assert.Equal(FileGuid, open.GetFileHeader(path).Guid);
+            new RawDataWriter(path, true).Close();
         }
 
         [Fact]
