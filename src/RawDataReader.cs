@@ -235,14 +235,14 @@ namespace Robo2FileIO {
         String tag = ReadTagField();
         // Each segment header has a fixed layout: tag, channel, four file positions, then time
         // stamp and data.
-        chIDHdr = ReadIntField(50);
+        chIDHdr = ReadIntField(fieldSize);
 
         // The two "previous" positions are read only to advance past them.
-        ReadLongField(50);
-        ReadLongField(50);
-        long posNextCHSegmentHeader = ReadLongField(50);
+        ReadLongField(fieldSize);
+        ReadLongField(fieldSize);
+        long posNextCHSegmentHeader = ReadLongField(fieldSize);
         // Skips the time stamp field, which is not needed for the channel check.
-        ReadLongField(50);
+        ReadLongField(fieldSize);
 
         // Only gives up when the wanted channel is absent and no further segment exists; a
         // matching last segment still counts.
@@ -343,15 +343,15 @@ namespace Robo2FileIO {
       var curSegment = new RawDataSegment();
       curSegment.RecordingID = currentRecordingID;
       ReadTagField();
-      curSegment.ChID = ReadIntField(50);
+      curSegment.ChID = ReadIntField(fieldSize);
       // recordingHdr is indexed by currentRecordingID, not searched by ID, so this relies on the
       // recording ID equalling its position in the list.
       curSegment.Tick = recordingHdr[currentRecordingID].propAmplifier.ChannelInfo[curSegment.ChID].Tick;
-      fPosPreviousSegmentHdr = ReadLongField(50);
-      fPosPreviousChSegmentHdr = ReadLongField(50);
-      fPosNextSegmentHdr = ReadLongField(50);
-      fPosNextChSegmentHdr = ReadLongField(50);
-      curSegment.TimeStamp = ReadLongField(50);
+      fPosPreviousSegmentHdr = ReadLongField(fieldSize);
+      fPosPreviousChSegmentHdr = ReadLongField(fieldSize);
+      fPosNextSegmentHdr = ReadLongField(fieldSize);
+      fPosNextChSegmentHdr = ReadLongField(fieldSize);
+      curSegment.TimeStamp = ReadLongField(fieldSize);
       curSegment.Data = ReadSegmentData();
       return curSegment;
     }
@@ -372,12 +372,12 @@ namespace Robo2FileIO {
       do {
         curSegment.RecordingID = currentRecordingID;
         ReadTagField();
-        curSegment.ChID = ReadIntField(50);
+        curSegment.ChID = ReadIntField(fieldSize);
         
-        fPosPreviousSegmentHdr = ReadLongField(50);
-        fPosPreviousChSegmentHdr = ReadLongField(50);
-        fPosNextSegmentHdr = ReadLongField(50);
-        fPosNextChSegmentHdr = ReadLongField(50);
+        fPosPreviousSegmentHdr = ReadLongField(fieldSize);
+        fPosPreviousChSegmentHdr = ReadLongField(fieldSize);
+        fPosNextSegmentHdr = ReadLongField(fieldSize);
+        fPosNextChSegmentHdr = ReadLongField(fieldSize);
         // Only gives up when the wanted channel is absent and no further segment exists; a
         // matching last segment is still read.
         if (curSegment.ChID != chID && fPosNextSegmentHdr == INVALID_FILE_POS) {
@@ -391,7 +391,7 @@ namespace Robo2FileIO {
           file.BaseStream.Seek(fPosNextSegmentHdr, SeekOrigin.Begin);
         }
       } while (curSegment.ChID != chID);
-      curSegment.TimeStamp = ReadLongField(50);
+      curSegment.TimeStamp = ReadLongField(fieldSize);
       curSegment.Tick = recordingHdr[currentRecordingID].propAmplifier.ChannelInfo[curSegment.ChID].Tick;
       curSegment.Data = ReadSegmentData();
       // Seeks to this channel's next segment so that repeated calls walk one channel's chain;
@@ -415,12 +415,12 @@ namespace Robo2FileIO {
       file.BaseStream.Seek(fPosPreviousSegmentHdr, SeekOrigin.Begin);
       curSegment.RecordingID = currentRecordingID;
       ReadTagField();
-      curSegment.ChID = ReadIntField(50);
-      fPosPreviousSegmentHdr = ReadLongField(50);
-      fPosPreviousChSegmentHdr = ReadLongField(50);
-      fPosNextSegmentHdr = ReadLongField(50);
-      fPosNextChSegmentHdr = ReadLongField(50);
-      curSegment.TimeStamp = ReadLongField(50);
+      curSegment.ChID = ReadIntField(fieldSize);
+      fPosPreviousSegmentHdr = ReadLongField(fieldSize);
+      fPosPreviousChSegmentHdr = ReadLongField(fieldSize);
+      fPosNextSegmentHdr = ReadLongField(fieldSize);
+      fPosNextChSegmentHdr = ReadLongField(fieldSize);
+      curSegment.TimeStamp = ReadLongField(fieldSize);
       curSegment.Tick = recordingHdr[currentRecordingID].propAmplifier.ChannelInfo[curSegment.ChID].Tick;
       curSegment.Data = ReadSegmentData();
       return curSegment;
@@ -443,23 +443,23 @@ namespace Robo2FileIO {
       if (tag != RawDataIO.FileMagic)
         throw new ExcFileIO("Not a raw data file");
       // Das Magic Wort für die Datei lesen
-      fileHdr.Magic = ReadStringField(50);
+      fileHdr.Magic = ReadStringField(fieldSize);
       // Die Dateiversion lesen
-      fileHdr.FileVersion = ReadIntField(50);
+      fileHdr.FileVersion = ReadIntField(fieldSize);
       // Den Datei Position des ersten Recording Header erfragen
-      fileHdr.FPosFirstRecordingHdr = ReadLongField(50);
+      fileHdr.FPosFirstRecordingHdr = ReadLongField(fieldSize);
       // Die Datei Position für den Recording Header lesen
       Int64 filePos = file.BaseStream.Position;
       // Den Datei Position des letzten Recording Header erfragen
-      fileHdr.FPosLastRecordingHdr = ReadLongField(50);
+      fileHdr.FPosLastRecordingHdr = ReadLongField(fieldSize);
       // Two fields whose values are not used are skipped to keep the fixed field layout.
-      ReadStringField(50);
-      ReadStringField(50);
-      fileHdr.ProgramVersion = ReadStringField(50);
+      ReadStringField(fieldSize);
+      ReadStringField(fieldSize);
+      fileHdr.ProgramVersion = ReadStringField(fieldSize);
       // A Guid string that cannot be parsed is reported as a damaged header instead of a format
       // error.
       try {
-        fileHdr.Guid = new Guid(ReadStringField(50));
+        fileHdr.Guid = new Guid(ReadStringField(fieldSize));
       } catch (FormatException) {
         throw new ExcFileIO("Wrong raw data file header");
       }
@@ -485,35 +485,35 @@ namespace Robo2FileIO {
       String tag = ReadTagField();
       if (tag != RawDataIO.RECORDING_TAG)
         throw new ExcFileIO("Wrong raw data recording header");
-      recordingHdr.propRecordingInfo.WellID = ReadIntField(50);
-      recordingHdr.propRecordingInfo.RecordingID = ReadIntField(50);
-      recordingHdr.propRecordingInfo.WellRecordingID = ReadIntField(50);
+      recordingHdr.propRecordingInfo.WellID = ReadIntField(fieldSize);
+      recordingHdr.propRecordingInfo.RecordingID = ReadIntField(fieldSize);
+      recordingHdr.propRecordingInfo.WellRecordingID = ReadIntField(fieldSize);
       // The time stamp fields are 100 characters wide; every other field here is 50.
-      recordingHdr.SetTimestampStartFromString(ReadStringField(100));
-      recordingHdr.SetTimestampStopFromString(ReadStringField(100));
-      recordingHdr.propRecordingInfo.Group = ReadIntField(50);
-      recordingHdr.propRecordingInfo.Series = ReadIntField(50);
-      recordingHdr.RecordingTypeAS = ReadStringField(50);
-      recordingHdr.RecordingTagAS = ReadStringField(50);
-      recordingHdr.RecordingModeAS = ReadStringField(50);
-      recordingHdr.propRecordingInfo.HWSampleRate = ReadIntField(50);
-      recordingHdr.FPosRecordingData = ReadLongField(50);
-      recordingHdr.FPosRecordingTrailer = ReadLongField(50);
-      recordingHdr.FPosPreviousRecordingHdr = ReadLongField(50);
-      recordingHdr.FPosNextRecordingHdr = ReadLongField(50);
+      recordingHdr.SetTimestampStartFromString(ReadStringField(fieldSizeTS));
+      recordingHdr.SetTimestampStopFromString(ReadStringField(fieldSizeTS));
+      recordingHdr.propRecordingInfo.Group = ReadIntField(fieldSize);
+      recordingHdr.propRecordingInfo.Series = ReadIntField(fieldSize);
+      recordingHdr.RecordingTypeAS = ReadStringField(fieldSize);
+      recordingHdr.RecordingTagAS = ReadStringField(fieldSize);
+      recordingHdr.RecordingModeAS = ReadStringField(fieldSize);
+      recordingHdr.propRecordingInfo.HWSampleRate = ReadIntField(fieldSize);
+      recordingHdr.FPosRecordingData = ReadLongField(fieldSize);
+      recordingHdr.FPosRecordingTrailer = ReadLongField(fieldSize);
+      recordingHdr.FPosPreviousRecordingHdr = ReadLongField(fieldSize);
+      recordingHdr.FPosNextRecordingHdr = ReadLongField(fieldSize);
       // A field whose value is not used, skipped to reach the channel count.
-      ReadStringField(50);
-      Int32 countChannels = ReadIntField(50);
+      ReadStringField(fieldSize);
+      Int32 countChannels = ReadIntField(fieldSize);
       for (int i = 0; i < countChannels; i++) {
         RoboPropDll.PropChannel channel = new RoboPropDll.PropChannel();
 
-        channel.ID = (Int32)ReadIntField(50);
-        channel.SampleRate = ReadIntField(50);
-        channel.Range = ReadIntField(50);
-        channel.Resolution = ReadIntField(50);
-        channel.Gain = ReadIntField(50);
+        channel.ID = (Int32)ReadIntField(fieldSize);
+        channel.SampleRate = ReadIntField(fieldSize);
+        channel.Range = ReadIntField(fieldSize);
+        channel.Resolution = ReadIntField(fieldSize);
+        channel.Gain = ReadIntField(fieldSize);
         // Enum.Parse throws when the stored text is not an enChannelUnit name.
-        channel.ChUnit = (RoboPropDll.enChannelUnit)Enum.Parse(typeof(RoboPropDll.enChannelUnit), ReadStringField(50));
+        channel.ChUnit = (RoboPropDll.enChannelUnit)Enum.Parse(typeof(RoboPropDll.enChannelUnit), ReadStringField(fieldSize));
         recordingHdr.propAmplifier.AddChannelInfo(channel.ID, channel);
       }
       return recordingHdr;
@@ -524,7 +524,7 @@ namespace Robo2FileIO {
     /// </summary>
     /// <returns></returns>
     private Int32[] ReadSegmentData() {
-      Int32 dataLen = ReadIntField(50);
+      Int32 dataLen = ReadIntField(fieldSize);
       Stream stream = file.BaseStream;
       // Rejects negative lengths and lengths larger than the bytes left in the file, so a corrupt
       // count cannot allocate a huge array.
@@ -558,7 +558,7 @@ namespace Robo2FileIO {
       b = file.ReadChars(fieldSize);
       String s = new String(b);
       s = s.Trim();
-      String[] items = s.Split('=');
+      String[] items = s.Split(delimiter);
       return items[0];
     }
 
@@ -572,7 +572,7 @@ namespace Robo2FileIO {
       b = file.ReadChars(fieldSize);
       String s = new String(b);
       s = s.Trim();
-      String[] items = s.Split('=');
+      String[] items = s.Split(delimiter);
       // Fields are stored as "name=value"; without '=' the result is an empty string.
       if (items.Length > 1) {
         return items[1];
@@ -591,7 +591,7 @@ namespace Robo2FileIO {
       String s = new String(b);
       // Unlike ReadStringField the text is not trimmed; Int32.Parse still accepts leading and
       // trailing blanks.
-      String[] items = s.Split('=');
+      String[] items = s.Split(delimiter);
       // Without '=' the value is 0, which also matches INVALID_FILE_POS only if that constant is
       // 0.
       if (items.Length > 1)
@@ -608,7 +608,7 @@ namespace Robo2FileIO {
       Char[] b = new Char[fieldSize];
       b = file.ReadChars(fieldSize);
       String s = new String(b);
-      String[] items = s.Split('=');
+      String[] items = s.Split(delimiter);
       if (items.Length > 1)
         return Int64.Parse(items[1]);
       return 0;
@@ -623,7 +623,7 @@ namespace Robo2FileIO {
       Char[] b = new Char[fieldSize];
       b = file.ReadChars(fieldSize);
       String s = new String(b);
-      String[] items = s.Split('=');
+      String[] items = s.Split(delimiter);
       if (items.Length > 1)
         return double.Parse(items[1]);
       return 0;
