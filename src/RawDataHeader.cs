@@ -33,7 +33,7 @@ namespace Robo2FileIO {
             Magic = "Roboocyte2 Raw Data";
             FileVersion = 1;
             ProgramVersion = "";
-            Guid = new Guid("00000000-0000-0000-0000-000000000000");
+            Guid = Guid.Empty;
 
             PlateID = "";
             PlateType = "";

@@ -162,7 +162,7 @@ namespace Robo2FileIO {
       } else {
         // Returned when the file does not exist, so callers cannot tell a missing file from a file
         // whose header holds an all-zero Guid.
-        return new Guid("00000000000000000000000000000000");
+        return Guid.Empty;
       }
 
     }
@@ -232,7 +232,7 @@ namespace Robo2FileIO {
       visitedPos.Add(posNextSegmentHeader);
       do {
         // Den logischen Channel lesen
-        String tag = ReadTagField();
+        ReadTagField();
         // Each segment header has a fixed layout: tag, channel, four file positions, then time
         // stamp and data.
         chIDHdr = ReadIntField(fieldSize);
@@ -448,8 +448,6 @@ namespace Robo2FileIO {
       fileHdr.FileVersion = ReadIntField(fieldSize);
       // Den Datei Position des ersten Recording Header erfragen
       fileHdr.FPosFirstRecordingHdr = ReadLongField(fieldSize);
-      // Die Datei Position für den Recording Header lesen
-      Int64 filePos = file.BaseStream.Position;
       // Den Datei Position des letzten Recording Header erfragen
       fileHdr.FPosLastRecordingHdr = ReadLongField(fieldSize);
       // Two fields whose values are not used are skipped to keep the fixed field layout.
@@ -507,7 +505,7 @@ namespace Robo2FileIO {
       for (int i = 0; i < countChannels; i++) {
         RoboPropDll.PropChannel channel = new RoboPropDll.PropChannel();
 
-        channel.ID = (Int32)ReadIntField(fieldSize);
+        channel.ID = ReadIntField(fieldSize);
         channel.SampleRate = ReadIntField(fieldSize);
         channel.Range = ReadIntField(fieldSize);
         channel.Resolution = ReadIntField(fieldSize);
@@ -532,7 +530,7 @@ namespace Robo2FileIO {
         throw new ExcFileIO("Wrong raw data segment");
       Int32[] data = new Int32[dataLen];
       for (Int32 i = 0; i < dataLen; i++)
-        data[i] = (Int32)file.ReadInt32();
+        data[i] = file.ReadInt32();
       return data;
     }
 
@@ -541,8 +539,7 @@ namespace Robo2FileIO {
     /// </summary>
     /// <returns></returns>
     private String ReadTagField() {
-      Char[] b = new Char[RawDataIO.TAG_FIELD_SIZE];
-      b = file.ReadChars(RawDataIO.TAG_FIELD_SIZE);
+      Char[] b = file.ReadChars(RawDataIO.TAG_FIELD_SIZE);
       String s = new String(b);
       // Only trailing padding is removed, so the comparisons with the tag constants depend on it.
       return s.TrimEnd();
@@ -554,8 +551,7 @@ namespace Robo2FileIO {
     /// <param name="fieldSize">Länge des Feldes</param>
     /// <returns></returns>
     private String ReadFieldName(Int32 fieldSize) {
-      Char[] b = new Char[fieldSize];
-      b = file.ReadChars(fieldSize);
+      Char[] b = file.ReadChars(fieldSize);
       String s = new String(b);
       s = s.Trim();
       String[] items = s.Split(delimiter);
@@ -568,8 +564,7 @@ namespace Robo2FileIO {
     /// <param name="fieldSize">Länge des Feldes</param>
     /// <returns></returns>
     private String ReadStringField(Int32 fieldSize) {
-      Char[] b = new Char[fieldSize];
-      b = file.ReadChars(fieldSize);
+      Char[] b = file.ReadChars(fieldSize);
       String s = new String(b);
       s = s.Trim();
       String[] items = s.Split(delimiter);
@@ -586,8 +581,7 @@ namespace Robo2FileIO {
     /// <param name="fieldSize">Länge des Feldes</param>
     /// <returns></returns>
     private Int32 ReadIntField(Int32 fieldSize) {
-      Char[] b = new Char[fieldSize];
-      b = file.ReadChars(fieldSize);
+      Char[] b = file.ReadChars(fieldSize);
       String s = new String(b);
       // Unlike ReadStringField the text is not trimmed; Int32.Parse still accepts leading and
       // trailing blanks.
@@ -605,8 +599,7 @@ namespace Robo2FileIO {
     /// <param name="fieldSize">Länge des Feldes</param>
     /// <returns></returns>
     private Int64 ReadLongField(Int32 fieldSize) {
-      Char[] b = new Char[fieldSize];
-      b = file.ReadChars(fieldSize);
+      Char[] b = file.ReadChars(fieldSize);
       String s = new String(b);
       String[] items = s.Split(delimiter);
       if (items.Length > 1)
@@ -620,8 +613,7 @@ namespace Robo2FileIO {
     /// <param name="fieldSize">Länge des Feldes</param>
     /// <returns></returns>
     private double ReadDoubleField(Int32 fieldSize) {
-      Char[] b = new Char[fieldSize];
-      b = file.ReadChars(fieldSize);
+      Char[] b = file.ReadChars(fieldSize);
       String s = new String(b);
       String[] items = s.Split(delimiter);
       if (items.Length > 1)
