@@ -166,9 +166,9 @@ namespace Robo2FileIO {
         /// copies the whole array to grow it. Appending 3 values to 5 gives a new array of 8.
         /// </summary>
         public void AppendData(int[] newData) {
-            int i1 = this.Data.Length;
-            Array.Resize<int>(ref this.Data, i1 + newData.Length);
-            Array.Copy(newData, 0, this.Data, i1, newData.Length);
+            int oldLength = this.Data.Length;
+            Array.Resize<int>(ref this.Data, oldLength + newData.Length);
+            Array.Copy(newData, 0, this.Data, oldLength, newData.Length);
         }
 
         public int WellID { get; internal set; }

@@ -77,7 +77,7 @@ namespace Robo2FileIO {
         public long fPosNextRecordingHdr = INVALID_FILE_POS;
         public long hdrFPosNextRecordingHdr = INVALID_FILE_POS;
 
-        private long hdrFPosCurrentRecordingHdr = INVALID_FILE_POS;
+        private long fPosCurrentRecordingHdr = INVALID_FILE_POS;
 
         private long fPosSegmentHdr = INVALID_FILE_POS;
                 
@@ -171,7 +171,7 @@ namespace Robo2FileIO {
                 this.file.BaseStream.Seek(this.hdrFPosNextRecordingHdr, SeekOrigin.Begin);
 
                 WriteField(fieldSize, "FPosNextRecordingHdr", this.fPosNextRecordingHdr.ToString());
-                this.hdrFPosCurrentRecordingHdr = this.fPosNextRecordingHdr;
+                this.fPosCurrentRecordingHdr = this.fPosNextRecordingHdr;
 
                 this.file.BaseStream.Seek(0, SeekOrigin.End);
             }
@@ -181,7 +181,7 @@ namespace Robo2FileIO {
                 this.file.BaseStream.Seek(PosInFileHdrForPosFirstRecordingHdr, SeekOrigin.Begin);
                 WriteField(fieldSize, "FPosFirstRecordingHdr", this.fPosNextRecordingHdr.ToString());
                 
-                this.hdrFPosCurrentRecordingHdr = this.fPosNextRecordingHdr;
+                this.fPosCurrentRecordingHdr = this.fPosNextRecordingHdr;
                 this.file.BaseStream.Seek(0, SeekOrigin.End);
             }
             
@@ -308,7 +308,7 @@ namespace Robo2FileIO {
             // write file back pointers to prvious segment, use invalide if first seg
             WriteField(fieldSize, "FPosPreviousSegmentHdr", this.fPosPreviousSegmentHdr.ToString());
             // Order matters: the old value is written first and then replaced by this segment's
-            // position. Line 431 reads this updated value, so the per-channel back pointer becomes
+            // position. The update below reads this value, so the per-channel back pointer becomes
             // this segment too.
             this.fPosPreviousSegmentHdr = this.fPosSegmentHdr;
 
